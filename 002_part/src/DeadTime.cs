@@ -1,0 +1,18 @@
+using System;
+using UnityEngine;
+
+[Serializable]
+public partial class DeadTime : MonoBehaviour
+{
+	public virtual void  Awake()
+	{
+		// Removes this object deadTime seconds after it wakes.
+		UnityEngine.Object.Destroy(gameObject, deadTime);
+	}
+	public virtual void  Main()
+	{
+	}
+	public DeadTime()
+	{
+	}
+}
