@@ -4,6 +4,7 @@ using UnityEngine;
 [Serializable]
 public partial class AnimationScrollTexture : MonoBehaviour
 {
+	public float Speed;
 	public virtual void  FixedUpdate()
 	{
 		// Offset falls by Speed each second, so with 0.25 it drops one unit every 4 seconds.

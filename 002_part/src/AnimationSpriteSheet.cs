@@ -4,6 +4,9 @@ using UnityEngine;
 [Serializable]
 public partial class AnimationSpriteSheet : MonoBehaviour
 {
+	public int uvX;
+	public int uvY;
+	public float fps;
 	public virtual void  Update()
 	{
 		// Calculate index

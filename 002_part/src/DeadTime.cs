@@ -4,6 +4,7 @@ using UnityEngine;
 [Serializable]
 public partial class DeadTime : MonoBehaviour
 {
+	public float deadTime;
 	public virtual void  Awake()
 	{
 		// Removes this object deadTime seconds after it wakes.

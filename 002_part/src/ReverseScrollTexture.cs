@@ -4,6 +4,7 @@ using UnityEngine;
 [Serializable]
 public partial class ReverseScrollTexture : MonoBehaviour
 {
+	public float Speed;
 	public virtual void  FixedUpdate()
 	{
 		float x = Time.time * - Speed;

@@ -74,7 +74,7 @@ namespace FB.Engine
                 {                               
                     launchCode = 4;
 
-                    string url = PluginCommonInfo.WWW_PREFIX  + Application.streamingAssetsPath + @"/" + GAMELAUNCHER_BUNDLE_NAME;
+                    string url = L10.Engine.CSplash.WWW_PREFIX  + Application.streamingAssetsPath + @"/" + GAMELAUNCHER_BUNDLE_NAME;
                     m_WWW = new WWW(url);
                     yield return m_WWW;
                     yield return null; // www複数チェック防止

@@ -899,7 +899,7 @@ namespace FB.Engine
         }
         void MountOBB(string obbPath)
         {
-            using (AndroidJavaClass jc = new AndroidJavaClass("com.elvora.basket.lmsdk4unityplugin.MainActivity"))
+            using (AndroidJavaClass jc = new AndroidJavaClass("com.lemongame.basket.lmsdk4unityplugin.MainActivity"))
             {
                 jc.CallStatic("mountObb", obbPath);
             }
@@ -920,7 +920,7 @@ namespace FB.Engine
         }
         public void RestartGame()
         {
-            using (AndroidJavaClass jc = new AndroidJavaClass("com.elvora.basket.lmsdk4unityplugin.MainActivity"))
+            using (AndroidJavaClass jc = new AndroidJavaClass("com.lemongame.basket.lmsdk4unityplugin.MainActivity"))
             {
                 jc.CallStatic("doRestart", 200);
             }
@@ -1098,7 +1098,7 @@ namespace FB.Engine
 
         IEnumerator LoadLocalChecksumFile(MonoBehaviour obj)
         {
-            string url = PluginCommonInfo.WWW_PREFIX + Application.streamingAssetsPath + "/assets/" + CHECKSUM_BUNDLE_NAME;
+            string url = L10.Engine.CSplash.WWW_PREFIX + Application.streamingAssetsPath + "/assets/" + CHECKSUM_BUNDLE_NAME;
 
             yield return obj.StartCoroutine(LoadChecksumAssetFromURL(url, (dict, _) =>
             {
@@ -1785,7 +1785,7 @@ namespace FB.Engine
             }
             if (!loaded)
             {
-                WWW www = new WWW(PluginCommonInfo.WWW_PREFIX + Application.streamingAssetsPath + "/build_config.txt");
+                WWW www = new WWW(L10.Engine.CSplash.WWW_PREFIX + Application.streamingAssetsPath + "/build_config.txt");
                 yield return www;
                 if (!string.IsNullOrEmpty(www.error))
                 {

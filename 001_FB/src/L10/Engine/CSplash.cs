@@ -1,7 +1,5 @@
 using UnityEngine;
 
-using OutGame.FB;
-
 namespace L10.Engine
 {
 	/// <summary>
