@@ -58,12 +58,11 @@ public class EffectsTests : LaunchTest
         dead.deadTime = 0.3f;
         GameObject go = dead.gameObject;
         go.transform.parent.gameObject.SetActive(true);
-        while (Time.time < 0.25f)
+        do
         {
             Host.RunFrame();
-            Assert.True(go != null);
+            Assert.Equal(Time.time < 0.3f, go != null);
         }
-        RunUntil(() => Time.time > 0.35f);
-        Assert.True(go == null);
+        while (Time.time < 0.35f);
     }
 }

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Threading;
 using FB.Engine;
 using LitJson;
@@ -13,8 +14,8 @@ using Xunit;
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 /// <summary>
-/// A new world for each test: an empty persistentDataPath (PatchMgr reads it once, so it is one folder for
-/// the whole run), a new engine stand-in, test-made streaming assets and, where asked, a patch server.
+/// A new world for each test, as a new start of the app: an empty persistentDataPath, new singletons, a new
+/// engine stand-in, test-made streaming assets and, where asked, a patch server.
 /// </summary>
 public abstract class LaunchTest : IDisposable
 {
@@ -35,9 +36,16 @@ public abstract class LaunchTest : IDisposable
         Directory.CreateDirectory(Data);
         Host.Reset();
         CClientVersion.g_VersionInfo = "1";
-        PatchMgr.Inst.NeedRelaunchAfterUpdated = false;
+        NewProcess(typeof(PatchMgr));
+        NewProcess(typeof(Launcher));
         Application.streamingAssetsPath = new Uri(Streaming).AbsoluteUri;
         Application.logMessageReceived += OnLog;
+    }
+
+    /// <summary>A singleton as a new start of the app has it.</summary>
+    static void NewProcess(Type singleton)
+    {
+        singleton.GetField("s_Inst", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, Activator.CreateInstance(singleton, true));
     }
 
     public void Dispose()
@@ -156,9 +164,9 @@ public abstract class LaunchTest : IDisposable
     /// </summary>
     protected string PatchWorld(int minVersion = 1, int maxVersion = 2)
     {
-        string server = Path.Combine(Streaming, "server");
+        string server = Server;
         string url = Serve(server);
-        Write(Path.Combine(Streaming, "build_config.txt"), "version_url=" + url + "get_version\nOPEN_LOG=1\n");
+        Write(BuildConfig, "version_url=" + url + "get_version\nOPEN_LOG=1\n");
         Write(Path.Combine(Streaming, "assets/checksum.asset.bd"), ChecksumBundle(PrefabPath, "100", "s1", "assets/old.bd", "3", "o1"));
         Write(Path.Combine(Streaming, PrefabPath), Prefab("Streaming"));
         Write(Path.Combine(Data, "obb/main.obb"), "obb");
@@ -166,7 +174,17 @@ public abstract class LaunchTest : IDisposable
         Write(Path.Combine(server, "2/android/Android"), "{}");
         Write(Path.Combine(server, "2/android/" + PrefabPath), Prefab("Patched"));
         Write(Path.Combine(server, "2/android/assets/checksum.asset.bd"), ChecksumBundle(PrefabPath, Prefab("Patched").Length.ToString(), "s2"));
-        return server;
+        return url;
+    }
+
+    protected string Server
+    {
+        get { return Path.Combine(Streaming, "server"); }
+    }
+
+    protected string BuildConfig
+    {
+        get { return Path.Combine(Streaming, "build_config.txt"); }
     }
 
     /// <summary>Loads the launch scene; its SDK logs in and starts the patch window.</summary>
