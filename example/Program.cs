@@ -21,7 +21,7 @@ public static class Program
         Application.streamingAssetsPath = new Uri(Path.Combine(AppContext.BaseDirectory, "StreamingAssets")).AbsoluteUri;
 
         LaunchScene scene = LaunchScene.Build();
-        string message = null, progress = null, box = "(hidden)";
+        string message = string.Empty, progress = string.Empty, box = "(hidden)";
         while (!Host.HasQuit && scene.LaunchRoot != null)
         {
             Host.RunFrame();
@@ -50,7 +50,8 @@ public static class Program
 
     static void Show(string what, string now, ref string shown)
     {
-        if (now != shown && !(string.IsNullOrEmpty(now) && shown == null))
+        now = now ?? string.Empty;
+        if (now != shown)
         {
             Console.WriteLine(what + ": " + now);
         }
