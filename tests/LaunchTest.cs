@@ -110,8 +110,9 @@ public abstract class LaunchTest : IDisposable
                     Requests.Add(path);
                 }
                 string file = Path.Combine(folder, path);
-                context.Response.StatusCode = File.Exists(file) ? 200 : 404;
-                if (File.Exists(file))
+                bool found = File.Exists(file);
+                context.Response.StatusCode = found ? 200 : 404;
+                if (found)
                 {
                     byte[] body = File.ReadAllBytes(file);
                     context.Response.OutputStream.Write(body, 0, body.Length);
