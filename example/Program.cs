@@ -19,8 +19,8 @@ public static class Program
         }
         Application.persistentDataPath = Path.GetFullPath(args.Length > 0 ? args[0] : "run");
         Application.streamingAssetsPath = new Uri(Path.Combine(AppContext.BaseDirectory, "StreamingAssets")).AbsoluteUri;
-        CLaunchPatchWnd.PUBLIC_NEW_VERSION_URL_TEMPLATE = "http://127.0.0.1:8424/get_channel_package_url?channel={0}";
-        CLaunchPatchWnd.BACKUP_PUBLIC_NEW_VERSION_URL_TEMPLATE = "http://127.0.0.1:8424/get_channel_package_url?channel={0}";
+        CLaunchPatchWnd.PUBLIC_NEW_VERSION_URL_TEMPLATE = CLaunchPatchWnd.BACKUP_PUBLIC_NEW_VERSION_URL_TEMPLATE =
+            "http://127.0.0.1:8424/get_channel_package_url?channel={0}";
 
         LaunchScene scene = LaunchScene.Build();
         string message = string.Empty, progress = string.Empty, box = "(hidden)";
