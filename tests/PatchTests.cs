@@ -102,10 +102,12 @@ public class PatchTests : LaunchTest
         PatchWorld(maxVersion: 1);
         string obb = Path.Combine(Data, "obb");
         File.Delete(Path.Combine(obb, "main.obb"));
+        Launch();
+        Assert.Equal(Text("LaunchText15"), NextBox());
         Write(Path.Combine(Server, "1/obb/files.txt"), "b.pack|2\na.pack|1\n");
         Write(Path.Combine(Server, "1/obb/b.pack"), "BB");
         Write(Path.Combine(Server, "1/obb/a.pack"), "A");
-        Launch();
+        Scene.MessageBox.OnClickOk();
         Assert.Equal(string.Format(Text("LaunchText26"), "3.0"), NextBox());
         Host.Pause(true);
         Host.Pause(false);

@@ -291,6 +291,7 @@ public class CLaunchPatchWnd : MonoBehaviour
                     ShowMessageBox(LocalStringInternal.GetString("LaunchText14"), CheckPatch, Quit);
                     yield break;
 
+                case EnumPatchResult.FailedDownloadOBB:
                 case EnumPatchResult.FailedDownloadPatch:
                     ShowMessageBox(LocalStringInternal.GetString("LaunchText15"), CheckPatch, Quit);
                     yield break;

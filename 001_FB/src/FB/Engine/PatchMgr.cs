@@ -752,6 +752,10 @@ namespace FB.Engine
             Debug.Log("[Packager] DownloadOBBFromCDN Get Remote Info");
             //获取资源库清单文件
             yield return obj.StartCoroutine(DownloadRemoteOBBInfo(obj));
+            if (m_Error)
+            {
+                yield break;
+            }
             List<OBBPackItem> needDownloadList = NeedDownloadOBBPackPatch(out m_NeedDownloadTotalSize);
             if (needDownloadList.Count > 0)
             {
