@@ -43,10 +43,12 @@ public class PatchTests : LaunchTest
     {
         string url = PatchWorld(minVersion: 2);
         Write(Path.Combine(Server, "package"), "{\"package_url\": \"market://details?id=launcher\"}");
-        CLaunchPatchWnd.PUBLIC_NEW_VERSION_URL_TEMPLATE = url + "missing?channel={0}";
-        CLaunchPatchWnd.BACKUP_PUBLIC_NEW_VERSION_URL_TEMPLATE = url + "package?channel={0}";
+        CLaunchPatchWnd.PUBLIC_NEW_VERSION_URL_TEMPLATE = CLaunchPatchWnd.BACKUP_PUBLIC_NEW_VERSION_URL_TEMPLATE = url + "missing?channel={0}";
         Launch();
         Assert.Equal(Text("LaunchText10"), NextBox());
+        Scene.MessageBox.OnClickOk();
+        Assert.Equal(Text("LaunchText11"), NextBox());
+        CLaunchPatchWnd.BACKUP_PUBLIC_NEW_VERSION_URL_TEMPLATE = url + "package?channel={0}";
         Scene.MessageBox.OnClickOk();
         RunUntil(() => Host.HasQuit);
         Assert.True(Requested("missing"));

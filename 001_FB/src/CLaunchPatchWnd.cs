@@ -414,7 +414,7 @@ public class CLaunchPatchWnd : MonoBehaviour
             StopCoroutine( m_TryDownLoadCoroutine );
             m_TryDownLoadCoroutine = null;
         }
-        StartCoroutine( TryDownloadNewVersionCoroutine() );
+        m_TryDownLoadCoroutine = StartCoroutine( TryDownloadNewVersionCoroutine() );
     }
 
     Coroutine m_TryDownLoadCoroutine = null;
@@ -450,6 +450,10 @@ public class CLaunchPatchWnd : MonoBehaviour
             Application.OpenURL( packageURL );
 			yield return null;
 			Application.Quit();
+        }
+        else
+        {
+            ShowMessageBox( LocalStringInternal.GetString( "LaunchText11" ), TryDownLoadNewVersion, Quit );
         }
     }
 
