@@ -104,7 +104,7 @@ public abstract class LaunchTest : IDisposable
                 {
                     return;
                 }
-                string path = context.Request.Url.AbsolutePath.TrimStart('/');
+                string path = Uri.UnescapeDataString(context.Request.Url.AbsolutePath.TrimStart('/'));
                 lock (Requests)
                 {
                     Requests.Add(path);

@@ -60,14 +60,17 @@ public class PatchTests : LaunchTest
     {
         PatchWorld();
         Write(Path.Combine(Data, "patch/assets/old.bd"), "old");
+        Write(Path.Combine(Server, "2/android/assets/a b.bd"), "ab");
+        Write(Path.Combine(Server, "2/android/assets/checksum.asset.bd"), ChecksumBundle(PrefabPath, Prefab("Patched").Length.ToString(), "s2", "assets/a b.bd", "2", "ab"));
         Launch();
-        Assert.Equal(string.Format(Text("LaunchText4"), (Prefab("Patched").Length / 1024.0f).ToString("0.0")), NextBox());
+        Assert.Equal(string.Format(Text("LaunchText4"), ((Prefab("Patched").Length + 2) / 1024.0f).ToString("0.0")), NextBox());
         Assert.True(Logged("MainActivity.LMRecourseAgree"));
         Assert.False(File.Exists(Path.Combine(Data, "patch/assets/old.bd")));
         Scene.MessageBox.OnClickOk();
         Assert.Null(NextBox());
         Assert.True(Logged("the game starts from Patched(Clone)"));
         Assert.Equal(Prefab("Patched"), File.ReadAllText(Path.Combine(Data, "patch", PrefabPath)));
+        Assert.Equal("ab", File.ReadAllText(Path.Combine(Data, "patch/assets/a b.bd")));
         Assert.Equal("2", File.ReadAllText(Path.Combine(Data, "patch/version.txt")));
 
         Logs.Clear();

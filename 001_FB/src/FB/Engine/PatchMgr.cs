@@ -1472,38 +1472,30 @@ namespace FB.Engine
             m_DownloadedSize = 0;
             foreach (CheckSumData fileInfo in m_NeedDownloadPackage2FileInfo)
             {
-                if (fileInfo.filename.Contains(" "))
+                List<string> urls = new List<string>();
+                urls.Add(fileInfo.filename.Replace(" ", "%20"));
+                m_CurrentDownloadSize = m_NeedDownloadPackageSize[fileInfo.filename];
+                yield return obj.StartCoroutine(DownloadFile(urls));
+                if (m_Error)
                 {
-                    m_CurrentDownloadSize = m_NeedDownloadPackageSize[fileInfo.filename];
-                    m_DownloadedSize += m_CurrentDownloadSize;
+                    yield break;
                 }
-                else
+                byte[] data = m_WWW.bytes;
+                m_WWW = null;
+                if (data.Length != m_CurrentDownloadSize)
                 {
-                    List<string> urls = new List<string>();
-                    urls.Add(fileInfo.filename);
-                    m_CurrentDownloadSize = m_NeedDownloadPackageSize[fileInfo.filename];
-                    yield return obj.StartCoroutine(DownloadFile(urls));
-                    if (m_Error)
-                    {
-                        yield break;
-                    }
-                    byte[] data = m_WWW.bytes;
-                    m_WWW = null;
-                    if (data.Length != m_CurrentDownloadSize)
-                    {
-                        m_Error = true;
-                        yield break;
-                    }
-                    string filename = LOCAL_PATCH_DIR + fileInfo.filename;
-                    if (!IsPathInsideDir(LOCAL_PATCH_DIR, filename))
-                    {
-                        m_Error = true;
-                        yield break;
-                    }
-                    WriteAllBytes(filename, data, 0, fileInfo.filesize);
+                    m_Error = true;
+                    yield break;
+                }
+                string filename = LOCAL_PATCH_DIR + fileInfo.filename;
+                if (!IsPathInsideDir(LOCAL_PATCH_DIR, filename))
+                {
+                    m_Error = true;
+                    yield break;
+                }
+                WriteAllBytes(filename, data, 0, fileInfo.filesize);
 
-                    m_DownloadedSize += m_CurrentDownloadSize;
-                }
+                m_DownloadedSize += m_CurrentDownloadSize;
 
             }
 
