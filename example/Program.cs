@@ -60,7 +60,7 @@ public static class Program
         shown = now;
     }
 
-    /// <summary>One object for each of 002_part's scripts, about two seconds of frames.</summary>
+    /// <summary>One object for each of the four effect scripts, about two seconds of frames.</summary>
     static void RunEffects()
     {
         GameObject root = new GameObject("Effects");
