@@ -10,9 +10,9 @@ public class CLaunchMessageBox : MonoBehaviour
     Action m_OkAction;
     Action m_CancelAction;
 
-    public void Init(Font m_Font)
+    public void Init(Font font)
     {
-        m_MessageText.font = m_Font;
+        m_MessageText.font = font;
     }
 
     public void Show(string msg, Action okAction, Action cancelAction)

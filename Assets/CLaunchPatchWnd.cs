@@ -70,14 +70,14 @@ public class CLaunchPatchWnd : MonoBehaviour
         m_MessageBox.gameObject.SetActive(false);
     }
 
-    public void Init(Font m_Font)
+    public void Init(Font font)
     {
-        if (m_Font != null)
+        if (font != null)
         {
-            m_PatchMessageText.font = m_Font;
+            m_PatchMessageText.font = font;
 
-            m_MessageBox.Init(m_Font);
-            m_ProgressBar.Init(m_Font);
+            m_MessageBox.Init(font);
+            m_ProgressBar.Init(font);
         }
 
         m_PatchMessageText.text = string.Empty;
@@ -199,8 +199,8 @@ public class CLaunchPatchWnd : MonoBehaviour
                     break;
                 case EnumPatchStatus.ExtractorOBB:
                     {
-                        float progress = PatchMgr.Inst.ExtratoringDetailNum <= 0 ? 1f : (float)PatchMgr.Inst.HasExtratoringDetailNum / PatchMgr.Inst.ExtratoringDetailNum;
-                        SetPatchMessage(string.Format(LocalStringInternal.GetString("LaunchText33"), PatchMgr.Inst.HasExtratoringDetailNum, PatchMgr.Inst.ExtratoringDetailNum));
+                        float progress = PatchMgr.Inst.ExtractEntryCount <= 0 ? 1f : (float)PatchMgr.Inst.ExtractedEntryCount / PatchMgr.Inst.ExtractEntryCount;
+                        SetPatchMessage(string.Format(LocalStringInternal.GetString("LaunchText33"), PatchMgr.Inst.ExtractedEntryCount, PatchMgr.Inst.ExtractEntryCount));
                         SetProgress(0.1f + progress * 0.9f);
                     }
                     break;

@@ -9,9 +9,9 @@ public class CLaunchProgressBar : MonoBehaviour
     [SerializeField]
     Text m_ProgressText;
 
-    public void Init(Font m_Font)
+    public void Init(Font font)
     {
-        m_ProgressText.font = m_Font;
+        m_ProgressText.font = font;
 
         m_Mask.fillAmount = 0;
     }

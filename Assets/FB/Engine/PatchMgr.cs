@@ -181,8 +181,8 @@ namespace FB.Engine
         public EnumPatchResult Result { get; private set; }
 
         //解压下载的资源，用于显示进度
-        public int ExtratoringDetailNum { get; private set; }
-        public int HasExtratoringDetailNum { get; private set; }
+        public int ExtractEntryCount { get; private set; }
+        public int ExtractedEntryCount { get; private set; }
 
         private PatchMgr()
         {
@@ -489,8 +489,8 @@ namespace FB.Engine
                 Directory.CreateDirectory(outputPath);
             }
             int BufferSize = 1048576;
-            ExtratoringDetailNum = 0;
-            HasExtratoringDetailNum = 0;
+            ExtractEntryCount = 0;
+            ExtractedEntryCount = 0;
 
 
             using (var zipStream = new ZipInputStream(File.Open(inputPath, FileMode.Open, FileAccess.Read, FileShare.Read)))
@@ -500,7 +500,7 @@ namespace FB.Engine
                 while (theEntry != null)
                 {
                     theEntry = zipStream.GetNextEntry();
-                    ExtratoringDetailNum++;
+                    ExtractEntryCount++;
                 }
 
             }
@@ -565,7 +565,7 @@ namespace FB.Engine
                         }
                     }
                     theEntry = zipStream.GetNextEntry();
-                    HasExtratoringDetailNum++;
+                    ExtractedEntryCount++;
                     yield return null;
                 }
             }
@@ -632,14 +632,14 @@ namespace FB.Engine
             {
                 plat = "ios";
             }
-            string backup_key = "game_url";
-            string backup_url = REMOTE_GAME_BASE_URL;
+            string configKey = "game_url";
+            string defaultURL = REMOTE_GAME_BASE_URL;
             if (backup == 1)
             {
-                backup_key = "backup_game_url";
-                backup_url = BACKUP_REMOTE_GAME_BASE_URL;
+                configKey = "backup_game_url";
+                defaultURL = BACKUP_REMOTE_GAME_BASE_URL;
             }
-            return GetBuildConfigWithDefaultValue(backup_key, backup_url) + m_OBBVersion + "/obb/";
+            return GetBuildConfigWithDefaultValue(configKey, defaultURL) + m_OBBVersion + "/obb/";
         }
 
 
@@ -1167,14 +1167,14 @@ namespace FB.Engine
             {
                 plat = "ios";
             }
-            string backup_key = "game_url";
-            string backup_url = REMOTE_GAME_BASE_URL;
+            string configKey = "game_url";
+            string defaultURL = REMOTE_GAME_BASE_URL;
             if (backup == 1)
             {
-                backup_key = "backup_game_url";
-                backup_url = BACKUP_REMOTE_GAME_BASE_URL;
+                configKey = "backup_game_url";
+                defaultURL = BACKUP_REMOTE_GAME_BASE_URL;
             }
-            return GetBuildConfigWithDefaultValue(backup_key, backup_url) + m_RemoteGameVersion + "/" + plat + "/";
+            return GetBuildConfigWithDefaultValue(configKey, defaultURL) + m_RemoteGameVersion + "/" + plat + "/";
         }
         string GetRemotePatchBaseURL(int backup)
         {
@@ -1187,14 +1187,14 @@ namespace FB.Engine
             {
                 plat = "ios";
             }
-            string backup_key = "patch_url";
-            string backup_url = REMOTE_PATCH_BASE_URL;
+            string configKey = "patch_url";
+            string defaultURL = REMOTE_PATCH_BASE_URL;
             if (backup == 1)
             {
-                backup_key = "backup_patch_url";
-                backup_url = BACKUP_REMOTE_PATCH_BASE_URL;
+                configKey = "backup_patch_url";
+                defaultURL = BACKUP_REMOTE_PATCH_BASE_URL;
             }
-            return GetBuildConfigWithDefaultValue(backup_key, backup_url) + m_RemoteGameVersion + "p" + m_RemotePatchVersion + "/" + plat + "/";
+            return GetBuildConfigWithDefaultValue(configKey, defaultURL) + m_RemoteGameVersion + "p" + m_RemotePatchVersion + "/" + plat + "/";
         }
         IEnumerator DownloadRemoteChecksumFileCoroutine(MonoBehaviour obj)
         {//从CDN上下载checksum.asset.bd
