@@ -208,8 +208,7 @@ namespace FB.Engine
 
         string _GetRemoteVersionURL(string baseURL)
         {
-            string url = baseURL;
-            return url;
+            return baseURL;
         }
 
         static bool IsPathInsideDir(string baseDir, string path)
@@ -623,15 +622,6 @@ namespace FB.Engine
 
         string GetRemoteOBBBaseURL(int backup)
         {
-            string plat = "win32";
-            if (Application.platform == RuntimePlatform.Android)
-            {
-                plat = "android";
-            }
-            else if (Application.platform == RuntimePlatform.IPhonePlayer)
-            {
-                plat = "ios";
-            }
             string configKey = "game_url";
             string defaultURL = REMOTE_GAME_BASE_URL;
             if (backup == 1)
@@ -955,16 +945,12 @@ namespace FB.Engine
 
         public static string GetChannel()
         {
-            string ltsdk_channel = string.Empty;
-            ltsdk_channel = "android";
-            return ltsdk_channel;
+            return "android";
         }
 
         public static string GetPlatform()
         {
-            string platform = "platform";
-            platform = "android";
-            return platform;
+            return "android";
         }
 
 
