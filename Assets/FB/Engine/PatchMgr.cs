@@ -1419,7 +1419,7 @@ namespace FB.Engine
         {
             for (int i = 0; i < urls.Count; ++i)
             {//循环试镜
-                string url = GetRemoteGameBaseURL(0) + urls[i];
+                string url = GetRemoteGameBaseURL(0) + urls[i].Replace(" ", "%20");
                 int tryCount = i == 0 ? 3 : 1;
                 for (int j = 0; j < tryCount; ++j)
                 {
@@ -1459,7 +1459,7 @@ namespace FB.Engine
             foreach (CheckSumData fileInfo in m_NeedDownloadPackage2FileInfo)
             {
                 List<string> urls = new List<string>();
-                urls.Add(fileInfo.filename.Replace(" ", "%20"));
+                urls.Add(fileInfo.filename);
                 m_CurrentDownloadSize = m_NeedDownloadPackageSize[fileInfo.filename];
                 yield return obj.StartCoroutine(DownloadFile(urls));
                 if (m_Error)
